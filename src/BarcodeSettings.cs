@@ -65,7 +65,7 @@ namespace Alnotor.BS
 
             string location = Assembly.GetExecutingAssembly().GetName().CodeBase;
             if (location != "")
-                path = Path.GetDirectoryName(location);
+                path = Path.GetDirectoryName(new Uri(location).LocalPath);
 
             mainPath = path;
 
