@@ -75,9 +75,9 @@ namespace Alnotor.BS
             if (!res)
             {
                 MessageBox.Show("Не удалось загрузить схему настроек.");
-                // Close is called while the form is loading, and OnClosing runs as usual; notSaved
-                // is still false here, so no save prompt is shown.
-                this.Close();
+                // The form closes once loading is over, as closing it while it is still being
+                // created fails; notSaved is still false here, so no save prompt is shown.
+                this.BeginInvoke(new MethodInvoker(Close));
             }
             else
             {
@@ -280,10 +280,12 @@ namespace Alnotor.BS
             }
             
             // An encoding present in the scheme but absent from the saved file gets a default
-            // setting for this dialog only; it is not added to settings.Encodings, so edits to it
-            // are not written by SaveSettings.
+            // setting, added to settings.Encodings so that SaveSettings writes edits to it.
             if(setting == null)
+            {
                 setting = this.CreateDefaultSetting(encoding);
+                settings.Encodings.Add(setting);
+            }
 
             EditDecoderForm dlg = new EditDecoderForm(encoding, setting);
             System.Windows.Forms.DialogResult res = dlg.ShowDialog();
@@ -416,11 +418,11 @@ namespace Alnotor.BS
                     System.Windows.Forms.MessageBoxDefaultButton.Button1);
                 if (msgres == DialogResult.Yes)
                 {
-                    // When saving fails, the method returns without calling base.OnClosing, so the
-                    // close goes ahead and the changes are lost; only a successful save or a "No"
-                    // answer reaches the base call.
+                    // When saving fails, the close is cancelled and the window stays open with its
+                    // changes; only a successful save or a "No" answer reaches the base call.
                     if (!SaveSettings())
                     {
+                        e.Cancel = true;
                         return;
                     }
                 }

@@ -19,6 +19,8 @@ public class MainFormTests
 		<Encoding name='NoId'><Param id='p' type='bool' /></Encoding>
 		<Encoding id='c'><Param type='bool' /><Param id='q' /></Encoding>
 	</Encodings></BarcodeScheme>";
+	const string OnlyB = "<BarcodeSettings><Encodings><BarcodeEncoding><Name>b</Name><Enabled>true</Enabled>"
+		+ "</BarcodeEncoding></Encodings></BarcodeSettings>";
 
 	[Fact]
 	public void ListsValidEncodingsAndLogsSkippedOnes()
@@ -69,5 +71,135 @@ public class MainFormTests
 		Assert.False(Ui.Setting(again, "a").Enabled);
 		Assert.Equal(5, Ui.Setting(again, "a").GetField("count"));
 		Assert.Equal("x", Ui.Setting(again, "a").GetField("mode"));
+	}
+
+	[Fact]
+	public void EditStoresWhatChangedOnOkOnlyAndSavesIt()
+	{
+		Ui.Prepare(Scheme, OnlyB);
+		MainForm form = Ui.Start();
+		Button edit = Ui.Get<Button>(form, "editButton");
+		Ui.OnModal(delegate(Form dialog)
+		{
+			Ui.All<NumericUpDown>(Ui.Get<Panel>(dialog, "editPanel"))[0].Value = 2;
+			Ui.Get<Button>(dialog, "cancelButton").PerformClick();
+		});
+		edit.PerformClick();
+		Assert.Equal(5, Ui.Setting(form, "a").GetField("count"));
+		Assert.False(Ui.Get<Button>(form, "saveButton").Enabled);
+
+		string title = null;
+		List<CheckBox> checks = null;
+		List<NumericUpDown> numbers = null;
+		List<ComboBox> combos = null;
+		List<TextBox> texts = null;
+		Ui.OnModal(delegate(Form dialog)
+		{
+			Panel panel = Ui.Get<Panel>(dialog, "editPanel");
+			title = dialog.Text;
+			checks = Ui.All<CheckBox>(panel);
+			numbers = Ui.All<NumericUpDown>(panel);
+			combos = Ui.All<ComboBox>(panel);
+			texts = Ui.All<TextBox>(panel);
+			checks[0].Checked = true;
+			numbers[0].Value = 7;
+			combos[0].SelectedIndex = 1;
+			texts[0].Text = "new";
+			Ui.Get<Button>(dialog, "okButton").PerformClick();
+		});
+		edit.PerformClick();
+
+		Assert.Equal("Alpha", title);
+		Assert.Equal(new string[] { "Включена", "flag" }, checks.ConvertAll(delegate(CheckBox c) { return c.Text; }));
+		Assert.Equal(new decimal[] { 1, 9 }, new decimal[] { numbers[0].Minimum, numbers[0].Maximum });
+		Assert.Equal(new object[] { "Икс", "Игрек" }, new object[] { combos[0].Items[0].ToString(), combos[0].Items[1].ToString() });
+		Assert.Single(texts);
+		Assert.True(Ui.Get<Button>(form, "saveButton").Enabled);
+		Ui.Get<Button>(form, "saveButton").PerformClick();
+		BarcodeEncoding a = Ui.Setting(Ui.Start(), "a");
+		Assert.True(a.Enabled);
+		Assert.Equal(true, a.GetField("flag"));
+		Assert.Equal(7, a.GetField("count"));
+		Assert.Equal("y", a.GetField("mode"));
+		Assert.Equal("new", a.GetField("text"));
+	}
+
+	[Fact]
+	public void ExitWithNothingUnsavedClosesWithoutAsking()
+	{
+		Ui.Prepare(Scheme, OnlyB);
+		MainForm form = Ui.Start();
+		string asked = null;
+		Ui.OnModal(delegate(Form box)
+		{
+			asked = Ui.MessageText(box);
+			box.DialogResult = DialogResult.No;
+		});
+
+		Ui.Exit(form);
+
+		Assert.Null(asked);
+		Assert.True(form.IsDisposed);
+	}
+
+	[Theory]
+	[InlineData(DialogResult.Yes)]
+	[InlineData(DialogResult.No)]
+	public void ExitWithUnsavedChangesSavesOnYesOnly(DialogResult answer)
+	{
+		Ui.Prepare(Scheme, null);
+		MainForm form = Ui.Start();
+		string asked = null;
+		Ui.OnModal(delegate(Form box)
+		{
+			asked = Ui.MessageText(box);
+			box.DialogResult = answer;
+		});
+
+		Ui.Exit(form);
+
+		Assert.EndsWith("Сохранить изменения?", asked);
+		Assert.True(form.IsDisposed);
+		Assert.Equal(answer == DialogResult.Yes, File.Exists(Ui.SettingsPath));
+	}
+
+	[Fact]
+	public void FailedSaveOnExitKeepsTheWindowOpen()
+	{
+		Ui.Prepare(Scheme, null);
+		Directory.CreateDirectory(Ui.SettingsPath);
+		MainForm form = Ui.Start();
+		string error = null;
+		Ui.OnModal(delegate(Form box)
+		{
+			Ui.OnModal(delegate(Form next)
+			{
+				error = Ui.MessageText(next);
+				next.DialogResult = DialogResult.OK;
+			});
+			box.DialogResult = DialogResult.Yes;
+		});
+
+		Ui.Exit(form);
+
+		Assert.StartsWith("Ошибка сохранения. ", error);
+		Assert.False(form.IsDisposed);
+		Assert.True(Ui.Get<Button>(form, "saveButton").Enabled);
+	}
+
+	[Fact]
+	public void MissingSchemeIsToldAndTheWindowCloses()
+	{
+		Ui.Prepare(null, null);
+		string shown = null;
+		Ui.OnModal(delegate(Form box)
+		{
+			shown = Ui.MessageText(box);
+			box.DialogResult = DialogResult.OK;
+		});
+
+		Application.Run(new MainForm());
+
+		Assert.Equal("Не удалось загрузить схему настроек.", shown);
 	}
 }
