@@ -199,12 +199,12 @@ namespace Alnotor.BS
                 catch (Exception ex)
                 {
                     Log.Write("Не удалось загрузить схему настроек.", ex);
+                    scheme = null;
                 }
             }
 
-            // The scheme is created before the file is parsed, so a parse error caught below still
-            // returns true with a partly filled scheme. False comes only when barcodescheme.xml
-            // does not exist.
+            // A partly read scheme is dropped, so false comes when barcodescheme.xml does not
+            // exist or fails to load.
             if (scheme == null)
                 return false;
 
