@@ -28,7 +28,7 @@ namespace Alnotor.BS
         private Button saveButton;
         XmlSerializer serializer = null;
 
-		#region public Serializer XmlSerializer { get; }
+		#region public XmlSerializer Serializer { get; }
 		/// <summary>
 		/// Сериализатор/десериализатор функций сканирования.
 		/// </summary>
