@@ -381,7 +381,7 @@ namespace Alnotor.BS
 
             try
             {
-                Serializer.Serialize((object)settings, Path.Combine(mainPath, "barcodesettings.xml"));
+                Serializer.Serialize(settings, Path.Combine(mainPath, "barcodesettings.xml"));
                 // The flag is cleared only after Serialize returns, so a failed write keeps the
                 // changes marked as unsaved.
                 notSaved = false;
@@ -591,10 +591,9 @@ namespace BarcodeSettings.Properties
 		public static System.Resources.ResourceManager ResourceManager {
 			get {
 				// The manager is made on first use and then reused.
-				if ((_resMgr == null))
+				if (_resMgr == null)
 				{
-					System.Resources.ResourceManager temp = new System.Resources.ResourceManager("BarcodeSettings.Properties.Resources", typeof(Resources).Assembly);
-					_resMgr = temp;
+					_resMgr = new System.Resources.ResourceManager("BarcodeSettings.Properties.Resources", typeof(Resources).Assembly);
 				}
 				return _resMgr;
 			}

@@ -75,7 +75,7 @@ namespace Alnotor.BS
 					string val = setting.GetField(p.Id) as string;
 
 					if (val == null)
-						val = p.Default as object as string;
+						val = p.Default;
 					if (p.Values.Count > 0)
 						CreateComboBox(p, val);
 					else
