@@ -268,13 +268,13 @@ namespace Alnotor.BS
                 return false;
             
             BarcodeEncoding setting = null;
-            foreach (BarcodeEncoding temp in settings.Encodings)
+            foreach (BarcodeEncoding saved in settings.Encodings)
             {
                 // Saved entries are matched to scheme encodings by Name against the scheme id, the
                 // same key CreateDefaultSetting writes, not by the display name.
-                if (temp.Name == encoding.Id)
+                if (saved.Name == encoding.Id)
                 {
-                    setting = temp;
+                    setting = saved;
                     break;
                 }
             }

@@ -147,29 +147,29 @@ namespace Alnotor.BS
 			editPanel.Controls.Add(lb);
 			currentHeight += lb.Height;
 
-			NumericUpDown tb = new NumericUpDown();
-			tb.Tag = p;
+			NumericUpDown nud = new NumericUpDown();
+			nud.Tag = p;
 			// NumericUpDown throws on a Value outside Minimum..Maximum, so the range is set first;
 			// default 0..0 allows only 0.
-			tb.Minimum = p.MinValue;
-			tb.Maximum = p.MaxValue;
-			tb.Value = val;
-			tb.Increment = 1;
-			tb.Location = new Point(2, currentHeight);
-			tb.Width = editPanel.Width - 24;
-			tb.Anchor = AnchorStyles.Left | AnchorStyles.Top | AnchorStyles.Right;
+			nud.Minimum = p.MinValue;
+			nud.Maximum = p.MaxValue;
+			nud.Value = val;
+			nud.Increment = 1;
+			nud.Location = new Point(2, currentHeight);
+			nud.Width = editPanel.Width - 24;
+			nud.Anchor = AnchorStyles.Left | AnchorStyles.Top | AnchorStyles.Right;
 			// Handlers are attached after the initial value is set, so filling the form does not
 			// mark it modified.
-			tb.ValueChanged += new EventHandler(tb_ValueChanged);
-			editPanel.Controls.Add(tb);
+			nud.ValueChanged += new EventHandler(nud_ValueChanged);
+			editPanel.Controls.Add(nud);
 
-			currentHeight += 2 + tb.Height;
+			currentHeight += 2 + nud.Height;
 
 			if (firstFocus == null)
-				firstFocus = tb;
+				firstFocus = nud;
 		}
 
-		void tb_ValueChanged(object sender, EventArgs e)
+		void nud_ValueChanged(object sender, EventArgs e)
 		{
 			modified = true;
 		}
@@ -256,20 +256,20 @@ namespace Alnotor.BS
 
 		private void CreateCheckBox(Param p, bool val)
 		{
-			CheckBox tb = new CheckBox();
-			tb.Anchor = AnchorStyles.Left | AnchorStyles.Top | AnchorStyles.Right;
-			tb.Checked = val;
-			tb.Tag = p;
-			tb.Text = p.Name;		
-			tb.Location = new Point(2, currentHeight);
-			tb.Width = editPanel.Width - 4;
-			tb.CheckStateChanged += new EventHandler(chB_CheckStateChanged);
-			editPanel.Controls.Add(tb);
+			CheckBox chB = new CheckBox();
+			chB.Anchor = AnchorStyles.Left | AnchorStyles.Top | AnchorStyles.Right;
+			chB.Checked = val;
+			chB.Tag = p;
+			chB.Text = p.Name;		
+			chB.Location = new Point(2, currentHeight);
+			chB.Width = editPanel.Width - 4;
+			chB.CheckStateChanged += new EventHandler(chB_CheckStateChanged);
+			editPanel.Controls.Add(chB);
 
-			currentHeight += 2 + tb.Height;
+			currentHeight += 2 + chB.Height;
 
 			if (firstFocus == null)
-				firstFocus = tb;
+				firstFocus = chB;
 		}
 
 		void chB_CheckStateChanged(object sender, EventArgs e)
